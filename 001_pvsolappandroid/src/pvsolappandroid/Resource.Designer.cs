@@ -39,6 +39,21 @@ namespace pvsolappandroid {
 			// aapt resource value: 0x7f040006
 			public const int TranslateToRight = 2130968582;
 			
+			// aapt resource value: 0x7f040007
+			public const int rotate = 2130968583;
+			
+			// aapt resource value: 0x7f040008
+			public const int viewflipper_infromleft = 2130968584;
+			
+			// aapt resource value: 0x7f040009
+			public const int viewflipper_infromright = 2130968585;
+			
+			// aapt resource value: 0x7f04000a
+			public const int viewflipper_outtoleft = 2130968586;
+			
+			// aapt resource value: 0x7f04000b
+			public const int viewflipper_outtoright = 2130968587;
+			
 			static Animation() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -325,6 +340,51 @@ namespace pvsolappandroid {
 			// aapt resource value: 0x7f02002b
 			public const int gardazo_software = 2130837547;
 			
+			// aapt resource value: 0x7f02002c
+			public const int action_bar_help = 2130837548;
+			
+			// aapt resource value: 0x7f02002d
+			public const int action_bar_logo = 2130837549;
+			
+			// aapt resource value: 0x7f02002e
+			public const int action_bar_share = 2130837550;
+			
+			// aapt resource value: 0x7f02002f
+			public const int home = 2130837551;
+			
+			// aapt resource value: 0x7f020030
+			public const int icon_module_cis = 2130837552;
+			
+			// aapt resource value: 0x7f020031
+			public const int icon_module_crystal = 2130837553;
+			
+			// aapt resource value: 0x7f020032
+			public const int icon_module_poly = 2130837554;
+			
+			// aapt resource value: 0x7f020033
+			public const int navigation_changed_calc = 2130837555;
+			
+			// aapt resource value: 0x7f020034
+			public const int navigation_changed_location = 2130837556;
+			
+			// aapt resource value: 0x7f020035
+			public const int navigation_changed_module = 2130837557;
+			
+			// aapt resource value: 0x7f020036
+			public const int navigation_changed_power = 2130837558;
+			
+			// aapt resource value: 0x7f020037
+			public const int navigation_unchanged_calc = 2130837559;
+			
+			// aapt resource value: 0x7f020038
+			public const int navigation_unchanged_location = 2130837560;
+			
+			// aapt resource value: 0x7f020039
+			public const int navigation_unchanged_module = 2130837561;
+			
+			// aapt resource value: 0x7f02003a
+			public const int navigation_unchanged_power = 2130837562;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -551,6 +611,75 @@ namespace pvsolappandroid {
 			// aapt resource value: 0x7f080043
 			public const int viewForMap = 2131296323;
 			
+			// aapt resource value: 0x7f090048
+			public const int calcButton = 2131296328;
+			
+			// aapt resource value: 0x7f090049
+			public const int calcSwitch = 2131296329;
+			
+			// aapt resource value: 0x7f09004a
+			public const int compassAngle = 2131296330;
+			
+			// aapt resource value: 0x7f09004b
+			public const int compassView1 = 2131296331;
+			
+			// aapt resource value: 0x7f09004c
+			public const int linearLayoutMap = 2131296332;
+			
+			// aapt resource value: 0x7f09004d
+			public const int linearLayoutMenu = 2131296333;
+			
+			// aapt resource value: 0x7f09004e
+			public const int locationSwitch = 2131296334;
+			
+			// aapt resource value: 0x7f09004f
+			public const int moduleImage = 2131296335;
+			
+			// aapt resource value: 0x7f090050
+			public const int moduleSwitch = 2131296336;
+			
+			// aapt resource value: 0x7f090051
+			public const int moduleTextView = 2131296337;
+			
+			// aapt resource value: 0x7f090052
+			public const int positionSearchButton = 2131296338;
+			
+			// aapt resource value: 0x7f090053
+			public const int positionTextField = 2131296339;
+			
+			// aapt resource value: 0x7f090054
+			public const int powerOrAreaLabel = 2131296340;
+			
+			// aapt resource value: 0x7f090055
+			public const int powerSwitch = 2131296341;
+			
+			// aapt resource value: 0x7f090056
+			public const int radioArea = 2131296342;
+			
+			// aapt resource value: 0x7f090057
+			public const int resetLocationImageButton = 2131296343;
+			
+			// aapt resource value: 0x7f090058
+			public const int resultAnimation = 2131296344;
+			
+			// aapt resource value: 0x7f090059
+			public const int resultLabel = 2131296345;
+			
+			// aapt resource value: 0x7f09005a
+			public const int resultList = 2131296346;
+			
+			// aapt resource value: 0x7f09005b
+			public const int tiltAngle = 2131296347;
+			
+			// aapt resource value: 0x7f09005c
+			public const int tiltNeedle = 2131296348;
+			
+			// aapt resource value: 0x7f09005d
+			public const int toggleButton1 = 2131296349;
+			
+			// aapt resource value: 0x7f09005e
+			public const int viewFlipper1 = 2131296350;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -602,6 +731,9 @@ namespace pvsolappandroid {
 			
 			// aapt resource value: 0x7f03000d
 			public const int WorldLayout = 2130903053;
+			
+			// aapt resource value: 0x7f03000e
+			public const int house = 2130903054;
 			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -726,6 +858,33 @@ namespace pvsolappandroid {
 			
 			// aapt resource value: 0x7f050019
 			public const int system = 2131165209;
+			
+			// aapt resource value: 0x7f070026
+			public const int angle = 2131165222;
+			
+			// aapt resource value: 0x7f070027
+			public const int errorGetResults = 2131165223;
+			
+			// aapt resource value: 0x7f070028
+			public const int geocoderFailed = 2131165224;
+			
+			// aapt resource value: 0x7f070029
+			public const int lostLocation = 2131165225;
+			
+			// aapt resource value: 0x7f07002a
+			public const int module = 2131165226;
+			
+			// aapt resource value: 0x7f07002b
+			public const int power = 2131165227;
+			
+			// aapt resource value: 0x7f07002c
+			public const int selectModuleType = 2131165228;
+			
+			// aapt resource value: 0x7f07002d
+			public const int share_action_text = 2131165229;
+			
+			// aapt resource value: 0x7f07002e
+			public const int simResultHeading = 2131165230;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,9 +1,7 @@
 using PVSOLAppLib.Simulation;
 
 using Java.Lang;
-using PVSOLAppLib.Forecast;
 
-using PVSOLAppLib.Model;
 
 namespace pvsolappandroid
 {

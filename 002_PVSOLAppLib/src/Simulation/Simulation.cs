@@ -1,5 +1,4 @@
 using System;
-using PVSOLAppLib.Results;
 using Newtonsoft.Json;
 using CrossGraphics;
 
@@ -14,7 +13,7 @@ namespace PVSOLAppLib.Simulation
         [JsonIgnore]
         public bool Changed { get; set; }
 
-        public enum Modules { mono, poly, thin};
+        public enum Modules { POLYKRISTALL, MONOKRISTALL, CIS};
         private Modules modul;
         public Modules Module
         {
@@ -33,7 +32,7 @@ namespace PVSOLAppLib.Simulation
             get { return orientation; }
             set { if (value != orientation) { Changed = true; orientation = value; } }
         }
-        public enum PowerOrAreaEnum { p, a};
+        public enum PowerOrAreaEnum { POWER, AREA};
         private PowerOrAreaEnum powerOrArea;
         public PowerOrAreaEnum PowerOrArea
         {

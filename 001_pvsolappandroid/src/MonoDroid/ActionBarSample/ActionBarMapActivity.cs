@@ -4,6 +4,7 @@ using Android.GoogleMaps;
 using Android.OS;
 using Android.Views;
 
+using pvsolappandroid;
 using pvsolappandroid.acticities;
 
 namespace MonoDroid.ActionBarSample
@@ -53,7 +54,7 @@ namespace MonoDroid.ActionBarSample
 			intent.AddFlags (ActivityFlags.ClearTop);
 			intent.AddFlags (ActivityFlags.NewTask);
 
-			this.ActionBar.SetHomeAction (new MyActionBarAction (this, intent, Resource.Drawable.ic));
+			this.ActionBar.SetHomeAction (new MyActionBarAction (this, intent, Resource.Drawable.icon));
 			this.ActionBar.SetDisplayHomeAsUpEnabled (true);
 		}
 	}

@@ -8,7 +8,6 @@ using CrossGraphics.Android;
 using Android.Util;
 using System.Collections.Generic;
 using PVSOLAppLib.Graphics;
-using PVSOLAppLib.Helper;
 
 namespace pvsolappandroid.views
 {
