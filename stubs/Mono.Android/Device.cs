@@ -79,9 +79,11 @@ namespace Android
 		internal readonly Dictionary<string, object> Services;
 		internal AlertDialog Dialog;
 
-		// The Android runtime finds the assemblies packed in the APK by file name as well.
+		// The Android runtime finds the assemblies packed in the APK by file name as well. Work
+		// the app queues starts at once, so a command settles once the work is done.
 		static Device ()
 		{
+			ThreadPool.SetMinThreads (16, 16);
 			AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => {
 				string name = e.Name.Split (',') [0];
 				string path = Path.Combine (RuntimeEnvironment.GetRuntimeDirectory (), name.EndsWith (".dll") ? name : name + ".dll");
@@ -141,7 +143,7 @@ namespace Android
 		{
 			string[] a = command.Split (new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (a [0] == "wait")
-				Thread.Sleep (int.Parse (a [1]));
+				Thread.Sleep ((int)Num (a, 1));
 			return Run (() => Command (a));
 		}
 
@@ -307,39 +309,39 @@ namespace Android
 			View view;
 			switch (a [0]) {
 			case "tap":
-				Find (a [1]).PerformClick ();
+				Find<View> (a).PerformClick ();
 				break;
 			case "text":
-				((TextView)Find (a [1])).Text = string.Join (" ", a.Skip (2));
+				Find<TextView> (a).Text = string.Join (" ", a.Skip (2));
 				break;
 			case "key":
-				Find (a [1]).DispatchKey (Keycode.Enter);
+				Find<TextView> (a).DispatchKey (Keycode.Enter);
 				break;
 			case "select":
-				((AdapterView)Find (a [1])).SetSelection (int.Parse (a [2]));
+				Find<AdapterView> (a).SetSelection ((int)Num (a, 2));
 				break;
 			case "item":
 				AlertDialog dialog = Dialog;
 				if (dialog == null)
 					throw new ConsoleException ("no dialog is open");
 				Dialog = null;
-				dialog.Handler (dialog, new DialogClickEventArgs { Which = int.Parse (a [1]) });
+				dialog.Handler (dialog, new DialogClickEventArgs { Which = (int)Num (a, 1) });
 				break;
 			case "touch":
 			case "swipe":
-				view = a.Length % 2 == 0 ? Find (a [1]) : null;
-				Touch (view, MotionEventActions.Down, a [a.Length % 2 + 1], a [a.Length % 2 + 2]);
-				Touch (view, MotionEventActions.Up, a [a.Length - 2], a [a.Length - 1]);
+				view = a.Length % 2 == 0 ? Find<View> (a) : null;
+				Touch (view, MotionEventActions.Down, Num (a, 2 - a.Length % 2), Num (a, 3 - a.Length % 2));
+				Touch (view, MotionEventActions.Up, Num (a, a.Length - 2), Num (a, a.Length - 1));
 				break;
 			case "sensor":
 				foreach (ISensorEventListener l in Sensors.Listeners.ToList ())
-					l.OnSensorChanged (new SensorEvent { Values = a.Skip (1).Select (v => float.Parse (v, Inv)).ToList () });
+					l.OnSensorChanged (new SensorEvent { Values = new[] { Num (a, 1), Num (a, 2), Num (a, 3) } });
 				break;
 			case "gps":
 				Gps (a);
 				break;
 			case "network":
-				Network = a [1] == "on";
+				Network = a.Length > 1 && a [1] == "on";
 				break;
 			case "rotate":
 				Rotate ();
@@ -354,7 +356,7 @@ namespace Android
 				break;
 			case "draw":
 				var canvas = new Canvas ();
-				Find (a [1]).Draw (canvas);
+				Find<View> (a).Draw (canvas);
 				canvas.Drawn.ForEach (Notice);
 				break;
 			case "wait":
@@ -365,9 +367,18 @@ namespace Android
 			}
 		}
 
-		void Touch (View view, MotionEventActions action, string x, string y)
+		// A command's number, or a console error that leaves the app alone.
+		static float Num (string[] a, int i)
 		{
-			var e = new MotionEvent (action, float.Parse (x, Inv), float.Parse (y, Inv));
+			float n;
+			if (i >= a.Length || !float.TryParse (a [i], NumberStyles.Float, Inv, out n))
+				throw new ConsoleException ("a number is missing: " + string.Join (" ", a));
+			return n;
+		}
+
+		void Touch (View view, MotionEventActions action, float x, float y)
+		{
+			var e = new MotionEvent (action, x, y);
 			if (view == null || !view.DispatchTouchEvent (e))
 				Top.OnTouchEvent (e);
 		}
@@ -375,12 +386,12 @@ namespace Android
 		void Gps (string[] a)
 		{
 			List<ILocationListener> listeners = Locations.Listeners.ToList ();
-			if (a [1] == "off") {
+			if (a.Length > 1 && a [1] == "off") {
 				Locations.Enabled = false;
 				listeners.ForEach (l => l.OnProviderDisabled ("gps"));
 				return;
 			}
-			Locations.Fix = new Location { Latitude = double.Parse (a [1], Inv), Longitude = double.Parse (a [2], Inv), Accuracy = 10 };
+			Locations.Fix = new Location { Latitude = Num (a, 1), Longitude = Num (a, 2), Accuracy = 10 };
 			if (!Locations.Enabled) {
 				Locations.Enabled = true;
 				listeners.ForEach (l => l.OnProviderEnabled ("gps"));
@@ -389,16 +400,17 @@ namespace Android
 		}
 
 		// A view by id, or an image button by its drawable, as long as the user can see it.
-		View Find (string name)
+		T Find<T> (string[] a) where T : View
 		{
+			string name = a.Length > 1 ? a [1] : "";
 			View view = null;
 			if (Top != null && name.StartsWith ("@drawable/"))
 				view = Tree (Top.Content).OfType<ImageView> ().FirstOrDefault (i => i.Shown && "@drawable/" + i.ImageName == name);
 			else if (Top != null && resource.GetNestedType ("Id").GetField (name) != null)
 				view = Top.FindViewById (ResId ("Id", name));
-			if (view == null || !view.Shown)
-				throw new ConsoleException ("no visible view " + name);
-			return view;
+			if (!(view is T) || !view.Shown)
+				throw new ConsoleException ("no visible " + typeof (T).Name + " " + name);
+			return (T)view;
 		}
 
 		internal static IEnumerable<View> Tree (View v)

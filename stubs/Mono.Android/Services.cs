@@ -335,7 +335,7 @@ namespace Android.GoogleMaps
 
 		public override string ToString ()
 		{
-			var fix = Device.Current.Locations.Fix;
+			var fix = Device.Current.Locations.Enabled ? Device.Current.Locations.Fix : null;
 			return "my location " + (enabled && fix != null ? new GeoPoint ((int)(fix.Latitude * 1e6), (int)(fix.Longitude * 1e6)).ToString () : "off");
 		}
 	}

@@ -457,11 +457,14 @@ namespace Android.Widget
 			set {
 				if (value == isChecked)
 					return;
+				var group = value ? Parent as RadioGroup : null;
+				if (group != null)
+					group.Children.OfType<RadioButton> ().ToList ().ForEach (r => r.Checked = false);
 				isChecked = value;
-				if (value && Parent is RadioGroup)
-					((RadioGroup)Parent).Check (Id);
 				if (CheckedChange != null)
 					CheckedChange (this, new CheckedChangeEventArgs { IsChecked = value });
+				if (group != null)
+					group.OnChecked (Id);
 			}
 		}
 
@@ -525,14 +528,17 @@ namespace Android.Widget
 		}
 
 		public int CheckedRadioButtonId {
-			get { return Children.OfType<RadioButton> ().Where (r => r.Checked).Select (r => r.Id).FirstOrDefault (); }
+			get { return Children.OfType<RadioButton> ().Where (r => r.Checked).Select (r => r.Id).DefaultIfEmpty (-1).First (); }
 		}
 
 		public void Check (int id)
 		{
-			foreach (var other in Children.OfType<RadioButton> ().Where (r => r.Id != id))
-				other.Checked = false;
-			FindViewById<RadioButton> (id).Checked = true;
+			if (id != CheckedRadioButtonId)
+				FindViewById<RadioButton> (id).Checked = true;
+		}
+
+		internal void OnChecked (int id)
+		{
 			if (CheckedChange != null)
 				CheckedChange (this, new CheckedChangeEventArgs { CheckedId = id });
 		}
@@ -617,6 +623,7 @@ namespace Android.Widget
 		}
 
 		BaseAdapter adapter;
+		int reported = -1;
 
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
@@ -627,23 +634,30 @@ namespace Android.Widget
 
 		public int SelectedItemPosition { get; private set; }
 
-		// A new adapter selects its first row, as the next layout pass of a spinner does.
+		// A new adapter selects its first row.
 		public BaseAdapter Adapter {
 			get { return adapter; }
 			set {
 				adapter = value;
-				SelectedItemPosition = -1;
+				SelectedItemPosition = reported = -1;
 				SetSelection (0);
 			}
 		}
 
+		// As on Android, a changed selection is reported on the next layout pass, once the
+		// caller is done.
 		public void SetSelection (int position)
 		{
-			if (adapter == null || position < 0 || position >= adapter.Count || position == SelectedItemPosition)
+			if (adapter == null || position < 0 || position >= adapter.Count)
 				return;
 			SelectedItemPosition = position;
-			if (ItemSelected != null)
-				ItemSelected (this, new ItemSelectedEventArgs { Position = position });
+			Device.Current.Post (() => {
+				if (SelectedItemPosition == reported)
+					return;
+				reported = SelectedItemPosition;
+				if (ItemSelected != null)
+					ItemSelected (this, new ItemSelectedEventArgs { Position = reported });
+			});
 		}
 
 		public void SetSelection (int position, bool animate)

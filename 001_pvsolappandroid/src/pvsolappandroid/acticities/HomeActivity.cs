@@ -273,6 +273,11 @@ namespace pvsolappandroid.acticities {
 				}
 			};
 			
+			// The list must be restored before setLayoutStateTo may start a request with the key.
+			if(bundle != null){
+				powerOrAreaChooser.Check(bundle.GetInt("powerOrArea"));
+			}
+			
 			powerOrAreaSpinner.SetSelection(powerOrAreaKey);
 			
 			WriteValuesForPowerOrAreaSpinner();
