@@ -27,9 +27,9 @@ namespace Android.Content.PM
 	[Flags]
 	public enum ApplicationInfoFlags { Debuggable = 2 }
 
-	public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+	public enum LaunchMode { Multiple, SingleTop }
 
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Nosensor = 5 }
+	public enum ScreenOrientation { User = 2, Nosensor = 5 }
 
 	public class ApplicationInfo : Java.Lang.Object
 	{
@@ -269,8 +269,7 @@ namespace Android.App
 			object views;
 			if (state != null && state.Values.TryGetValue ("android:viewHierarchyState", out views))
 				foreach (var v in (Dictionary<int, object>)views)
-					if (FindViewById (v.Key) != null)
-						FindViewById (v.Key).RestoreState (v.Value);
+					FindViewById (v.Key)?.RestoreState (v.Value);
 			OnResume ();
 		}
 

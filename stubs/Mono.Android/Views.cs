@@ -17,7 +17,7 @@ namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-	public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
+	public enum MotionEventActions { Down = 0, Up = 1 }
 
 	public enum KeyEventActions { Down = 0, Up = 1 }
 

@@ -188,9 +188,8 @@ namespace PVSOLApp.Tests
 			Device device = Launch ();
 			string screen = Run (device, "touch compassView1 100 150", "tap moduleSwitch", "tap moduleImage", "item 1", "tap calcSwitch", "tap @drawable/action_bar_share");
 			Assert.Contains ("intent android.intent.action.CHOOSER\n  android.intent.extra.INTENT: android.intent.action.SEND text/plain", screen);
+			// The module picked at index 1 goes out under its declared number, and comes back in the text.
 			Assert.Matches ("My solar plant\r\n===\r\nOrientation: 180°\r\nTilt: 0°\r\nModule: Polycrystalline\r\nPower: 1 kWp\r\n\r\nYearly yield\r\n===\r\nIrradiation: \\d+ kWh/a\r\n.*\r\nFeed-in: \\d+ kWh/a\r\nPerformance Ratio 83 %", screen.Replace ("Ratio:", "Ratio"));
-
-			// The module picked at index 1 goes out under its declared number.
 			Assert.DoesNotContain ("action_bar_share", Run (device, "tap powerSwitch", "wait 900"));
 		}
 

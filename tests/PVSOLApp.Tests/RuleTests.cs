@@ -122,6 +122,7 @@ namespace PVSOLApp.Tests
 			string manifest = Path.Combine (dir, "Properties", "AndroidManifest.xml");
 			File.WriteAllText (manifest, File.ReadAllText (manifest).Replace ("debuggable=\"false\"", "debuggable=\"true\""));
 			Assert.Contains ("== HomeActivity", new Device (Path.Combine (dir, "pvsolappandroid.dll")).Launch ());
+			Directory.Delete (dir, true);
 		}
 	}
 }
