@@ -236,9 +236,11 @@ namespace Android.App
 		protected virtual void OnSaveInstanceState (Bundle outState)
 		{
 			var views = new Dictionary<int, object> ();
-			foreach (View v in Device.Tree (Content))
-				if (v.Id != 0 && v.SaveState () != null)
-					views [v.Id] = v.SaveState ();
+			foreach (View v in Device.Tree (Content).Where (v => v.Id != 0)) {
+				object state = v.SaveState ();
+				if (state != null)
+					views [v.Id] = state;
+			}
 			outState.Values ["android:viewHierarchyState"] = views;
 		}
 
