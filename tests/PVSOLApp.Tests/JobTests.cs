@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 using Android;
+using CrossGraphics.Android;
+using PVSOLAppLib.Graphics;
 using Xunit;
+using Canvas = Android.Graphics.Canvas;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
@@ -93,6 +98,14 @@ namespace PVSOLApp.Tests
 			screen = device.Run ("draw tiltNeedle");
 			Assert.Equal (new[] { 3.3f, 196.7f, 3.3f, 30f }, Numbers (screen, "line stroke 6.7 #FFFFFFFF 3.3"));
 			Assert.Equal (new[] { -13.3f, 0f, 20f, 33.3f }, Numbers (screen, "oval fill #FFFF0000"));
+
+			// A wider view keeps the dial in a centred square: base line, arm and dot move with it.
+			var canvas = new Canvas ();
+			new TiltAngleGraphic { Width = 300, Height = 200, Angle = 90 }.Draw (new AndroidGraphics (canvas));
+			screen = string.Join ("\n", (List<string>)typeof (Canvas).GetField ("Drawn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (canvas));
+			Assert.Equal (new[] { 50f, 196.7f, 250f, 196.7f }, Numbers (screen, "line stroke 6.7 #FFFFFFFF 50"));
+			Assert.Equal (new[] { 53.3f, 196.7f, 53.3f, 30f }, Numbers (screen, "line stroke 6.7 #FFFFFFFF 53.3"));
+			Assert.Equal (new[] { 36.7f, 0f, 70f, 33.3f }, Numbers (screen, "oval fill #FFFF0000"));
 		}
 
 		[Fact]
@@ -104,8 +117,12 @@ namespace PVSOLApp.Tests
 			Assert.Contains ("tiltAngle TextView \"60\"", screen);
 			Assert.Contains ("rotate: refused", device.Run ("rotate"));
 
+			// Behind the help page the sensor is off; back on the roof page it drives the dials again.
+			Assert.Contains ("compassAngle TextView \"20\"", Run (device, "tap @drawable/action_bar_help", "sensor 100 30 3", "back"));
+			Assert.Contains ("compassAngle TextView \"100\"", device.Run ("sensor 100 30 3"));
+
 			screen = Run (device, "tap toggleButton1", "sensor 10 30 0");
-			Assert.Contains ("compassAngle TextView \"20\"", screen);
+			Assert.Contains ("compassAngle TextView \"100\"", screen);
 			Assert.Contains ("\"Solar Yield\" landscape", device.Run ("rotate"));
 		}
 
@@ -206,7 +223,9 @@ namespace PVSOLApp.Tests
 		public void ButtonsAndSwipesChangePagesAndRotationKeepsThePlant ()
 		{
 			Device device = Launch ();
-			Assert.Contains ("page 2/4", Run (device, "swipe 250 100 200 100"));
+			// A mostly vertical drag is no swipe, whichever way it goes.
+			Assert.Contains ("page 1/4", Run (device, "swipe 250 100 200 300"));
+			Assert.Contains ("page 2/4", device.Run ("swipe 250 100 200 100"));
 			Assert.Contains ("page 1/4", device.Run ("swipe 50 100 250 110"));
 			Assert.Contains ("page 1/4", device.Run ("swipe 50 100 250 110"));
 			string screen = Run (device, "touch compassView1 150 100", "touch tiltNeedle 100 100", "tap moduleSwitch", "tap moduleImage", "item 2",

@@ -104,7 +104,8 @@ namespace PVSOLApp.Tests
 			Device device = JobTests.Launch ();
 			Assert.Contains ("page 1/4", JobTests.Run (device, "swipe 250 100 225 100"));
 			Assert.Contains ("page 1/4", device.Run ("swipe 250 300 200 100"));
-			Assert.Contains ("page 2/4", device.Run ("swipe 250 100 200 300"));
+			Assert.Contains ("page 2/4", device.Run ("swipe 250 100 200 110"));
+			Assert.Contains ("page 2/4", device.Run ("swipe 50 300 100 100"));
 			Assert.Contains ("page 1/4", device.Run ("swipe 50 100 250 100"));
 			Assert.Contains ("page 1/4", device.Run ("swipe 50 100 250 100"));
 			Assert.Contains ("page 4/4", JobTests.Run (device, "tap calcSwitch", "swipe 250 100 50 100"));

@@ -41,7 +41,7 @@ namespace PVSOLAppLib.Graphics
 
 			float linewidth = width / 30.0f;
 			float xstart = (Width - width) / 2.0f;
-			float xend = width - (Width - width) / 2.0f;
+			float xend = xstart + width;
 			float radius = width / 6.0f;
 
 			g.SetColor (Colors.White);
@@ -49,13 +49,13 @@ namespace PVSOLAppLib.Graphics
 			g.DrawLine (xstart, width - linewidth / 2.0f, xend, width - linewidth / 2.0f, linewidth);
 			// The arm starts at the base line's left end and rises by the angle, so 0 lies flat
 			// and 90 stands upright.
-			g.DrawLine (xstart + linewidth / 2.0f, width - linewidth / 2.0f, xstart + linewidth / 2.0f + (width - radius) * (float)Math.Cos (_angleRad), xend - linewidth / 2.0f - (width - radius) * (float)Math.Sin (_angleRad), linewidth);
+			g.DrawLine (xstart + linewidth / 2.0f, width - linewidth / 2.0f, xstart + linewidth / 2.0f + (width - radius) * (float)Math.Cos (_angleRad), width - linewidth / 2.0f - (width - radius) * (float)Math.Sin (_angleRad), linewidth);
 			g.DrawArc(xstart, width, dim, 0.0f, (float)_angleRad, linewidth/2.0f);
 
 			g.SetColor (Colors.Red);
 
 			// The red dot rides the arm at nine tenths of the width, beyond the arm's own end.
-			g.FillOval(xstart+linewidth/2.0f - radius/2 + (width * 0.9f) * (float)Math.Cos (_angleRad), xend - linewidth / 2.0f - radius/2 - (width * 0.9f) * (float)Math.Sin (_angleRad), radius, radius);
+			g.FillOval(xstart+linewidth/2.0f - radius/2 + (width * 0.9f) * (float)Math.Cos (_angleRad), width - linewidth / 2.0f - radius/2 - (width * 0.9f) * (float)Math.Sin (_angleRad), radius, radius);
 
 
 		}

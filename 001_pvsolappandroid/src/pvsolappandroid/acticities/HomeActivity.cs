@@ -771,10 +771,10 @@ namespace pvsolappandroid.acticities {
 				// A swipe needs more than 30 px of horizontal travel, larger than the vertical
 				// difference. Down at (200,100) and up at (150,90) gives x=50, y=10, which moves
 				// to the next page.
-				if(x > 30 && x > y){
+				if(x > 30 && x > Math.Abs(y)){
 					switchLayoutStateTo(lastKnownLayoutState + 1);
 					return false;
-				}else if(x < -30 && x < y){
+				}else if(x < -30 && -x > Math.Abs(y)){
 					switchLayoutStateTo(lastKnownLayoutState - 1);
 					return false;
 				}
@@ -1058,6 +1058,11 @@ namespace pvsolappandroid.acticities {
 		protected override void OnResume(){
 			base.OnResume();
 			
+			if(toggleButton.Checked){
+				SensorManager sensManager = (SensorManager)GetSystemService("sensor");
+				sensManager.RegisterListener(this, sensManager.GetDefaultSensor(SensorType.Orientation), SensorDelay.Ui);
+			}
+			
 			InitMap();
 			
 			try{
@@ -1069,11 +1074,13 @@ namespace pvsolappandroid.acticities {
 		
 		
 		/// <summary>
-		/// Location updates stop while the activity is hidden. The empty catch covers a manager or
-		/// overlay that was never created.
+		/// Location updates and the sensor stop while the activity is hidden. The empty catch covers
+		/// a manager or overlay that was never created.
 		/// </summary>
 		protected override void OnPause(){
 			base.OnPause();
+			
+			((SensorManager)GetSystemService("sensor")).UnregisterListener(this);
 			
 			try{
 				_locMgr.RemoveUpdates(this);
