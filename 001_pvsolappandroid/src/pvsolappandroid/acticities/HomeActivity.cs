@@ -768,8 +768,8 @@ namespace pvsolappandroid.acticities {
 				float x = touchDownValueX - upValueX;
 				float y = touchDownValueY - upValueY;
 				
-				// A swipe needs more than 30 px of horizontal travel, larger than the vertical
-				// difference. Down at (200,100) and up at (150,90) gives x=50, y=10, which moves
+				// A swipe needs more than 30 px of horizontal travel, larger than the vertical travel
+				// either way. Down at (200,100) and up at (150,90) gives x=50, y=10, which moves
 				// to the next page.
 				if(x > 30 && x > Math.Abs(y)){
 					switchLayoutStateTo(lastKnownLayoutState + 1);
