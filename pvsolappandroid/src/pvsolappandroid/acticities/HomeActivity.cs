@@ -131,7 +131,7 @@ namespace pvsolappandroid.acticities {
 			
 			geoLocation = new PVSOLAppLib.Simulation.GeoPoint();
 			
-			isDebuggable =  (0 != (int)(Application.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable));
+			isDebuggable =  (0 != (Application.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable));
 			
 			SetContentView (Resource.Layout.house);
 			
@@ -526,14 +526,14 @@ namespace pvsolappandroid.acticities {
 						
 						if(location != null){
 							RunOnUiThread(
-								(Action) delegate(){
+								delegate(){
 									AnimateToLocation(location);
 								}
 							);
 						}
 					}catch(Exception){
 						RunOnUiThread(
-							(Action) delegate(){
+							delegate(){
 								Toast.MakeText(this, GetString(Resource.String.lostLocation), ToastLength.Short).Show();
 							}
 						);
@@ -566,14 +566,14 @@ namespace pvsolappandroid.acticities {
 					}
 					// Runs outside the lock and reads the static string as it is at that moment.
 					RunOnUiThread(
-						(Action) delegate(){
+						delegate(){
 							var addressField = FindViewById<TextView>(Resource.Id.positionTextField);
 							addressField.Text = mylocation_string;
 						}
 					);
 				}catch(Exception){
 					RunOnUiThread(
-						(Action) delegate(){
+						delegate(){
 							Toast.MakeText(this, GetString(Resource.String.lostLocation), ToastLength.Short).Show();
 						}
 					);
@@ -597,7 +597,7 @@ namespace pvsolappandroid.acticities {
 							// as addressNotFound.
 							Android.Locations.Address myAddress = strArray1[0];
 							RunOnUiThread(
-								(Action) delegate(){
+								delegate(){
 									if(myAddress != null){
 										int latitude = (int) (myAddress.Latitude *1e6);
 										int longitude = (int) (myAddress.Longitude *1e6);
@@ -629,7 +629,7 @@ namespace pvsolappandroid.acticities {
 						}
 					}catch(Exception){
 						RunOnUiThread(
-							(Action) delegate(){
+							delegate(){
 								Toast.MakeText(this, GetString(Resource.String.geocoderFailed), ToastLength.Short).Show();
 							}
 						);
@@ -710,7 +710,7 @@ namespace pvsolappandroid.acticities {
 				ThreadPool.QueueUserWorkItem(new WaitCallback( o => {
 					Thread.Sleep(800);
 					RunOnUiThread(
-						(Action) delegate(){
+						delegate(){
 							if(lastKnownLayoutState != PAGE_CALC){
 								ListView resultView = FindViewById<ListView>(Resource.Id.resultList);
 								resultView.Adapter = null;
@@ -972,7 +972,7 @@ namespace pvsolappandroid.acticities {
 			
 			Simulation sim = savedInstance.simulation;
 			
-			sim.Angle = (float)tv.GetAngle();
+			sim.Angle = tv.GetAngle();
 			sim.Orientation = cv.GetAngle();
 			
 			switch(moduleSelected){
@@ -1012,7 +1012,7 @@ namespace pvsolappandroid.acticities {
 						// DisplayResult, so no share action is created.
 						if (netInfo != null && netInfo.IsConnected) {
 							RunOnUiThread(
-								(Action) delegate(){
+								delegate(){
 									StartRequestAnimation();
 								}
 							);
@@ -1022,7 +1022,7 @@ namespace pvsolappandroid.acticities {
 							savedInstance.simAdapter = new SimAdapter(this, resp);
 						}else{
 							RunOnUiThread(
-								(Action) delegate(){
+								delegate(){
 									UpdateGuiNetError();
 								}
 							);
@@ -1030,7 +1030,7 @@ namespace pvsolappandroid.acticities {
 						}
 					}
 					RunOnUiThread(
-						(Action) delegate(){
+						delegate(){
 							DisplayResult();
 							CreateShareAction();
 						}
@@ -1038,13 +1038,13 @@ namespace pvsolappandroid.acticities {
 				}
 			} catch (System.Net.WebException) {
 				RunOnUiThread(
-					(Action) delegate(){
+					delegate(){
 						UpdateGuiNetError();
 					}
 				);
 			}catch (Exception e1){
 				RunOnUiThread(
-					(Action) delegate(){
+					delegate(){
 						UpdateGuiError("Error:\nSource: "+e1.Source+"\nMessage:\n"+e1.Message);
 					}
 				);
