@@ -31,7 +31,7 @@ namespace PVSOLAppLib.Simulation
 
 		public override string ToString ()
 		{
-			return string.Format ("[GeoPoint]Lat:" + Lat + ",Lon:" + Lon);
+			return "[GeoPoint]Lat:" + Lat + ",Lon:" + Lon;
 		}
 	}
 }

@@ -18,19 +18,14 @@ namespace PVSOLAppLib.Simulation
 			string jsonPlant = JsonConvert.SerializeObject (simulation);
 			string uri = string.Format (CalcUri, jsonPlant);
 
-			try {
-				using (WebClient webClient = new WebClient ()) {
-					string jsonResult = webClient.DownloadString (uri);
+			using (WebClient webClient = new WebClient ()) {
+				string jsonResult = webClient.DownloadString (uri);
 
-					SimResult result = JsonConvert.DeserializeObject<SimResult> (jsonResult);
+				SimResult result = JsonConvert.DeserializeObject<SimResult> (jsonResult);
 
-					simulation.Changed = false;
+				simulation.Changed = false;
 
-					return result;
-				}
-			} 
-			catch {
-				throw;
+				return result;
 			}
 		}
 
@@ -45,7 +40,7 @@ namespace PVSOLAppLib.Simulation
 			Assembly.Load ("System.dll");
 
 			string jsonResult = JsonConvert.SerializeObject (new Simulation ());
-			object o = JsonConvert.DeserializeObject (jsonResult);
+			JsonConvert.DeserializeObject (jsonResult);
 		}
 	}
 }

@@ -66,11 +66,9 @@ namespace pvsolappandroid
 	/// </summary>
 	public class SimAdapter: List<Tuple<string, string, string>> {
 		private SimResult _sim;
-		private List<Tuple<string, string, string>> items;
 
 		public SimAdapter(Context context, SimResult sim) {
 			this._sim = sim;
-			items = new List<Tuple<string, string, string>>();
 			
 			// Values are formatted with ToString under the current culture; labels and units come
 			// from string resources.

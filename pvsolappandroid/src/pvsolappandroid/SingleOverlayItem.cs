@@ -19,8 +19,7 @@ namespace pvsolappandroid {
 		}
 		
 		protected override Object CreateItem(int i) {
-			OverlayItem overlayItem = _items[i];
-			return overlayItem;
+			return _items[i];
 		}
 
 		public override int Size() {

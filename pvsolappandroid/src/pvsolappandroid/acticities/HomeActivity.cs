@@ -143,8 +143,6 @@ namespace pvsolappandroid.acticities {
 			ActionBar.AddAction(helpAction);
 			
 			
-			ZendevanViewFlipper mViewFlipper = FindViewById<ZendevanViewFlipper>(Resource.Id.viewFlipper1);
-			
 			// SAVE INSTANCE
 			savedInstance = LastNonConfigurationInstance as SimulationWrapper;
 			
@@ -180,11 +178,9 @@ namespace pvsolappandroid.acticities {
 			navigationButtons = new ImageButton[]{powerSwitch, moduleSwitch, locationSwitch, calcSwitch};
 			
 			// SENSOR
-			string serviceNameSensor = "sensor";
-			SensorManager sensManager = (SensorManager)GetSystemService(serviceNameSensor);
+			SensorManager sensManager = (SensorManager)GetSystemService("sensor");
 			
-			Sensor gyroscope;
-			gyroscope = sensManager.GetDefaultSensor(SensorType.Orientation);
+			Sensor gyroscope = sensManager.GetDefaultSensor(SensorType.Orientation);
 			
 			pvsolappandroid.views.CompassView cv = FindViewById<pvsolappandroid.views.CompassView>(Resource.Id.compassView1);
 			TextView compassAngleView = FindViewById<TextView>(Resource.Id.compassAngle);
@@ -363,8 +359,7 @@ namespace pvsolappandroid.acticities {
 		private void InitMap(){
 			if (map == null){
 				LinearLayout linearLayoutMap = FindViewById<LinearLayout>(Resource.Id.linearLayoutMap);
-				string apiKey = "";
-				apiKey = "YOUR_MAPS_API_KEY";
+				string apiKey = "YOUR_MAPS_API_KEY";
 				map = new MapView(this, apiKey);
 				linearLayoutMap.AddView(map);
 				map.Clickable = false;
@@ -483,7 +478,6 @@ namespace pvsolappandroid.acticities {
 			Android.GoogleMaps.GeoPoint myLocation = new Android.GoogleMaps.GeoPoint(latitude, longitude);
 			map.Controller.AnimateTo(myLocation);
 			map.Invalidate();
-			Android.GoogleMaps.GeoPoint point = map.MapCenter;
 			geoLocation = new PVSOLAppLib.Simulation.GeoPoint();
 			geoLocation.Lat = location.Latitude;
 			geoLocation.Lon = location.Longitude;
@@ -507,9 +501,6 @@ namespace pvsolappandroid.acticities {
 					if (bestLocation == null || l.Accuracy < bestLocation.Accuracy) {
 						bestLocation = l;
 					}
-				}
-				if (bestLocation == null) {
-					return null;
 				}
 				return bestLocation;
 		}
@@ -607,7 +598,6 @@ namespace pvsolappandroid.acticities {
 										map.Controller.AnimateTo(myPoint);
 										map.Invalidate();
 										
-										Android.GoogleMaps.GeoPoint point = map.MapCenter;
 										geoLocation = new PVSOLAppLib.Simulation.GeoPoint();
 										geoLocation.Lat = myAddress.Latitude;
 										geoLocation.Lon = myAddress.Longitude;
@@ -855,7 +845,6 @@ namespace pvsolappandroid.acticities {
 			
 			int compVal = (int)valArr[0];
 			int tiltVal = (int)valArr[1];
-			int rollVal = (int)valArr[2];
 			
 			OrientationData data = new OrientationData(compVal, tiltVal);
 				
