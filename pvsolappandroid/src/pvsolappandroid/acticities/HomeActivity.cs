@@ -180,7 +180,7 @@ namespace pvsolappandroid.acticities {
 			// SENSOR
 			SensorManager sensManager = (SensorManager)GetSystemService("sensor");
 			
-			Sensor gyroscope = sensManager.GetDefaultSensor(SensorType.Orientation);
+			Sensor orientationSensor = sensManager.GetDefaultSensor(SensorType.Orientation);
 			
 			pvsolappandroid.views.CompassView cv = FindViewById<pvsolappandroid.views.CompassView>(Resource.Id.compassView1);
 			TextView compassAngleView = FindViewById<TextView>(Resource.Id.compassAngle);
@@ -214,7 +214,7 @@ namespace pvsolappandroid.acticities {
 			// to measure does not rotate the screen. Unchecking restores the user's setting.
 			toggleButton.CheckedChange += delegate {
 				if (toggleButton.Checked){
-					sensManager.RegisterListener(this, gyroscope, SensorDelay.Ui);
+					sensManager.RegisterListener(this, orientationSensor, SensorDelay.Ui);
 					RequestedOrientation = Android.Content.PM.ScreenOrientation.Nosensor;
 				} else {
 					sensManager.UnregisterListener(this);
@@ -326,8 +326,8 @@ namespace pvsolappandroid.acticities {
 			// Btton wich starts website
 			Intent urlIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://www.gardazo-software.com"));
 			
-			LinearLayout h = FindViewById<LinearLayout>(Resource.Id.linearLayoutMenu);
-			h.Click += delegate {
+			LinearLayout menuLayout = FindViewById<LinearLayout>(Resource.Id.linearLayoutMenu);
+			menuLayout.Click += delegate {
 				StartActivity (urlIntent);
 			};
 			
@@ -549,9 +549,9 @@ namespace pvsolappandroid.acticities {
 								location = getLastKnownLocation();
 							}
 							IList<Android.Locations.Address> addresses = geocdr.GetFromLocation(location.Latitude, location.Longitude, 1);
-							Android.Locations.Address[] strArray1 = new Android.Locations.Address[1];
-							addresses.CopyTo(strArray1, 0);
-							Android.Locations.Address lAddress = strArray1[0];
+							Android.Locations.Address[] addressArray = new Android.Locations.Address[1];
+							addresses.CopyTo(addressArray, 0);
+							Android.Locations.Address lAddress = addressArray[0];
 							mylocation_string = GetAddressString(lAddress);
 						}
 					}
@@ -582,11 +582,11 @@ namespace pvsolappandroid.acticities {
 					try{
 						lock(geocoderLock){
 							IList<Android.Locations.Address> addresses = geocdr.GetFromLocationName(addressStr, 1);
-							Android.Locations.Address[] strArray1 = new Android.Locations.Address[1];
-							addresses.CopyTo(strArray1, 0);
+							Android.Locations.Address[] addressArray = new Android.Locations.Address[1];
+							addresses.CopyTo(addressArray, 0);
 							// An empty result leaves this slot null, which the UI delegate reports
 							// as addressNotFound.
-							Android.Locations.Address myAddress = strArray1[0];
+							Android.Locations.Address myAddress = addressArray[0];
 							RunOnUiThread(
 								delegate(){
 									if(myAddress != null){
