@@ -42,7 +42,7 @@ namespace pvsolappandroid.acticities {
 		/// is shared by every instance of this activity; OnCreate restores it through
 		/// setLayoutStateTo.
 		/// </summary>
-		private static int lastKnownLayoutState = 0;
+		private static int lastKnownLayoutState = PAGE_HOUSE;
 		
 		/// <summary>
 		/// Serializes geocoder calls from background threads and guards writes to
